@@ -62,5 +62,47 @@ namespace Evritra.Voice.WindowManagement
 			return new Rect((int)xStart, (int)yStart, (int)width, (int)height);
 		}
     }
+
+    /// <summary>
+    /// Where the window was placed when it was captured, and on which monitor.
+    /// </summary>
+    public class WC_MonitorInfo
+    {
+        [JsonProperty]
+        public bool IsMaximized { get; internal set; }
+        [JsonProperty]
+        public (double, double, double, double) PlacementFrac { get; internal set; }
+        [JsonProperty]
+        public Rect WindowRect { get; internal set; }
+        [JsonProperty]
+        public Native.WINDOWPLACEMENT WindowPlacement { get; internal set; }
+        [JsonProperty]
+        public Rect MonitorRect { get; internal set; }
+        [JsonProperty]
+        public int IdxMonitor { get; internal set; }
+        [JsonProperty]
+        public int NumMonitors { get; internal set; }
+        [JsonProperty]
+        public uint XDpi { get; internal set; }
+        [JsonProperty]
+        public uint YDpi { get; internal set; }
+    }
+
+    /// <summary>
+    /// What identifies the window besides its process.
+    /// </summary>
+    public class WC_OptInfo
+    {
+        [JsonProperty]
+        public string WindowText { get; internal set; }
+        [JsonProperty]
+        public string WindowClassName { get; internal set; }
+        [JsonProperty]
+        public string MainWindowTitle { get; internal set; }
+        [JsonProperty]
+        public Native.WindowStyle WindowStyle { get; internal set; }
+        [JsonProperty]
+        public Native.WindowStyleEx WindowStyleEx { get; internal set; }
+    }
 	
 }

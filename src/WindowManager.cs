@@ -123,7 +123,7 @@ namespace Evritra.Voice.WindowManagement
 			Logger.Instance.Debug(className,nameof(UpdateMonitor),"Updating monitor information");
 	        if (monitorDict.Count() != 0)
 	        {
-		        int allMonitorCount = GetSystemMetrics(SystemMetric.SM_CMONITORS);
+		        int allMonitorCount = GetSystemMetrics(SystemMetrics.SM_CMONITORS);
 		        if (allMonitorCount != this.monitorDict.Count())
 		        {
 			        // A display count that differs from the system count means a change is still
@@ -161,7 +161,7 @@ namespace Evritra.Voice.WindowManagement
             MonitorInfoEx mi = new MonitorInfoEx();
             mi.Init();
 
-            if (GetMonitorInfo(hMonitor, ref mi))
+            if (Native.GetMonitorInfo(hMonitor, ref mi))
             {
 	            GetDpiForMonitor(hMonitor, MONITOR_DPI_TYPE.MDT_Effective_DPI, out uint dpiX,out uint dpiY);
 	            DISPLAY_DEVICE device = new DISPLAY_DEVICE();

@@ -51,7 +51,6 @@ namespace Evritra.Voice.WindowManagement
             public void Init()
             {
                 Size = Marshal.SizeOf(typeof(MonitorInfoEx));
-                DeviceName = string.Empty;
             }
         }
 

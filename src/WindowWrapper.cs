@@ -70,12 +70,15 @@ namespace Evritra.Voice.WindowManagement
         }
         public Native.WindowStyle WindowStyle => (Native.WindowStyle)Native.GetWindowLong(_hWnd, Native.GWL_STYLE);
         /// <summary>
-        /// Guid.Empty where the shell's virtual desktop manager cannot be made.
+        /// Guid.Empty where the shell's virtual desktop manager cannot be made. Outside Windows
+        /// there is no COM, and Mono aborts the process on a failed activation instead of throwing.
         /// </summary>
         public Guid VirtualDesktopId
         {
             get
             {
+                if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+                    return Guid.Empty;
                 try
                 {
                     var manager = (Native.IVirtualDesktopManager)Activator.CreateInstance(

@@ -86,15 +86,15 @@ namespace Evritra.Voice.WindowManagement
                 }
                 // Applies the saved absolute placement, not the fractional one, which is why the
                 // monitor setup must be unchanged first.
-                ResizeWindow(wHnd, layout.WinConfig.MonitorInfo.WindowPlacement);
-                return true;
+                return ResizeWindow(wHnd, layout.WinConfig.MonitorInfo.WindowPlacement);
             }
             else
                 return false;
         }
         /// <summary>
-        /// With overWrite false, an existing name is kept and false is returned. Every successful
-        /// save rewrites the whole dictionary to disk.
+        /// With overWrite false, an existing name is kept and false is returned. A window that
+        /// cannot be captured is not stored either. Every successful save rewrites the whole
+        /// dictionary to disk.
         /// </summary>
         public bool TrySaveCurrentLayout(string layoutName, IntPtr hWnd, bool overWrite = true)
         {
@@ -108,6 +108,10 @@ namespace Evritra.Voice.WindowManagement
                 WindowWrapper w = new WindowWrapper(hWnd, false);
                 Layout l = new Layout(layoutName, w,
                     WindowManager.Instance.GetMonitorList().Count, GenerateCurrentMonitorConfig());
+                if (l.WinConfig == null)
+                {
+                    return false;
+                }
 
                 // LayoutList can be null after loading a file whose JSON content is the literal
                 // null.

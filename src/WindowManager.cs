@@ -43,7 +43,7 @@ namespace Evritra.Voice.WindowManagement
 
         // monitors
         // available monitor resources
-        private Dictionary<IntPtr, DisplayInfo> monitorDict = new Dictionary<IntPtr, DisplayInfo>();
+        private volatile Dictionary<IntPtr, DisplayInfo> monitorDict = new Dictionary<IntPtr, DisplayInfo>();
 
         /// <summary>
         /// Sorted by MonitorIndex, so list position equals display index once UpdateMonitor has
@@ -81,11 +81,12 @@ namespace Evritra.Voice.WindowManagement
 
         public bool TryGetMonitor(int monitorIndex, out DisplayInfo displayInfo)
         {
-	        // MonitorList builds a new sorted list on each access, so this check and the read
-	        // below each build one.
-	        if (monitorIndex >= 0 && monitorIndex < MonitorList.Count)
+	        // One list serves both the check and the read, so a list made again between them
+	        // cannot move the index out of range.
+	        var monitorList = MonitorList;
+	        if (monitorIndex >= 0 && monitorIndex < monitorList.Count)
 	        {
-		        displayInfo = MonitorList[monitorIndex];
+		        displayInfo = monitorList[monitorIndex];
 		        return true;
 	        }
 
@@ -98,6 +99,7 @@ namespace Evritra.Voice.WindowManagement
         public DisplayInfo GetMonitorInfo(int index, bool safe = true)
         {
 	        // With safe set, an out of range index maps to 0 instead of throwing.
+	        var monitorDict = this.monitorDict;
 	        if (index < 0 || index >= monitorDict.Count)
 	        {
 		        if (safe)
@@ -112,7 +114,7 @@ namespace Evritra.Voice.WindowManagement
 
 	        // The range check uses the dictionary count and indexes run from 0 to count-1, so a
 	        // match is found whenever the dictionary is not empty.
-	        return this.monitorDict.Values.Where(m => m.MonitorIndex == index).FirstOrDefault();
+	        return monitorDict.Values.Where(m => m.MonitorIndex == index).FirstOrDefault();
         }
         #endregion
 
@@ -132,17 +134,20 @@ namespace Evritra.Voice.WindowManagement
 		        }
 	        }
 
-			// A fresh dictionary replaces the old one, so readers holding the previous dictionary
-			// never see it cleared partway.
-			this.monitorDict = new Dictionary<IntPtr, DisplayInfo>();
-			EnumDisplayMonitors(IntPtr.Zero, IntPtr.Zero, MonitorTest, IntPtr.Zero);
+			// A fresh dictionary, handed to MonitorTest through dwData, is filled and indexed before
+			// it replaces the old one, so readers never see it empty, half filled or half indexed.
+			var freshDict = new Dictionary<IntPtr, DisplayInfo>();
+			GCHandle dictHandle = GCHandle.Alloc(freshDict);
+			EnumDisplayMonitors(IntPtr.Zero, IntPtr.Zero, MonitorTest, GCHandle.ToIntPtr(dictHandle));
+			dictHandle.Free();
 	        // Indexes are reassigned left to right, and displays at equal Left are ordered top to
 	        // bottom, so index 0 is the leftmost display.
-	        var sortedList = monitorDict.Values.OrderBy(m => m.Left).ThenBy(m => m.Top).ToArray();
+	        var sortedList = freshDict.Values.OrderBy(m => m.Left).ThenBy(m => m.Top).ToArray();
 	        for (int i = 0; i < sortedList.Length; i++)
 	        {
-		        this.monitorDict[sortedList[i].MonitorHandle].MonitorIndex = i;
+		        freshDict[sortedList[i].MonitorHandle].MonitorIndex = i;
 	        }
+			this.monitorDict = freshDict;
         }
 
         #endregion monitor
@@ -158,6 +163,7 @@ namespace Evritra.Voice.WindowManagement
         #region monitor call back
         bool MonitorTest(IntPtr hMonitor, IntPtr hdcMonitor, ref Rect lprcMonitor, IntPtr dwData)
         {
+            var monitorDict = (Dictionary<IntPtr, DisplayInfo>)GCHandle.FromIntPtr(dwData).Target;
             MonitorInfoEx mi = new MonitorInfoEx();
             mi.Init();
 
@@ -181,7 +187,7 @@ namespace Evritra.Voice.WindowManagement
 		            MonitorHandle = hMonitor, Left = mi.Monitor.Left, Right = mi.Monitor.Right, Top = mi.Monitor.Top,
 		            Bottom = mi.Monitor.Bottom,
 		            IsPrimary = (mi.Flags == MONITOR_INFO_FLAGS.Primary), WorkArea = RECT2Rect(mi.WorkArea),
-		            XDpi = dpiX, YDpi = dpiY, MonitorIndex = this.monitorDict.Count, MonitorDeviceID = device.DeviceID
+		            XDpi = dpiX, YDpi = dpiY, MonitorIndex = monitorDict.Count, MonitorDeviceID = device.DeviceID
 	            };
 
 				monitorDict.Add(hMonitor, di);

@@ -71,7 +71,7 @@ namespace Evritra.Voice.WindowManagement.Tests
         }
 
         [Fact]
-        public void SaveRefusesAnEmptyNameAZeroHandleAndAnOverwriteNotAsked()
+        public void SaveRefusesAnEmptyNameAZeroHandleAWindowItCannotReadAndAnOverwriteNotAsked()
         {
             Desktop.Start();
             IntPtr hWnd = Desktop.OpenWindow("Once", 0, 0, 400, 300);
@@ -80,6 +80,7 @@ namespace Evritra.Voice.WindowManagement.Tests
 
             Assert.False(_manager.TrySaveCurrentLayout("", hWnd));
             Assert.False(_manager.TrySaveCurrentLayout("Zero", IntPtr.Zero));
+            Assert.False(_manager.TrySaveCurrentLayout("Once", new IntPtr(1)));
             Assert.False(_manager.TrySaveCurrentLayout("Once", hWnd, overWrite: false));
             Assert.Equal(new Rect(0, 0, 400, 300), _manager.TryGetLayout("Once").WinConfig.MonitorInfo.WindowRect);
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using System.Windows;
 using Xunit;
 
@@ -37,6 +38,21 @@ namespace Evritra.Voice.WindowManagement.Tests
             Assert.False(_manager.TryGetMonitor(-1, out _));
             Assert.Equal(0, _manager.GetMonitorInfo(2).MonitorIndex);
             Assert.Throws<ArgumentOutOfRangeException>(() => _manager.GetMonitorInfo(2, false));
+        }
+
+        [Fact]
+        public void ReadersSeeEveryMonitorWhileTheListIsMadeAgain()
+        {
+            Desktop.Start(Desktop.TwoMonitors);
+            var update = new Thread(() => { for (int i = 0; i < 300; i++) _manager.Initial(); });
+            update.Start();
+            while (update.IsAlive)
+            {
+                Assert.Equal(1, _manager.GetMonitorInfo(1).MonitorIndex);
+                Assert.True(_manager.TryGetMonitor(1, out DisplayInfo second));
+                Assert.Equal(1920, second.Left);
+            }
+            _manager.UnInitial();
         }
     }
 }

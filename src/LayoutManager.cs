@@ -187,10 +187,10 @@ namespace Evritra.Voice.WindowManagement
         {
             // The virtual screen is the bounding rectangle of all monitors. Left and top can be
             // negative when a monitor sits left of or above the primary one.
-            int virScreenLeft = Native.GetSystemMetrics(Convert.ToInt32(Native.SystemMetrics.SM_XVIRTUALSCREEN));
-            int virScreenTop = Native.GetSystemMetrics(Convert.ToInt32(Native.SystemMetrics.SM_YVIRTUALSCREEN));
-            int virScreenWidth = Native.GetSystemMetrics(Convert.ToInt32(Native.SystemMetrics.SM_CXVIRTUALSCREEN));
-            int virScreenHeight = Native.GetSystemMetrics(Convert.ToInt32(Native.SystemMetrics.SM_CYVIRTUALSCREEN));
+            int virScreenLeft = Native.GetSystemMetrics(Native.SystemMetrics.SM_XVIRTUALSCREEN);
+            int virScreenTop = Native.GetSystemMetrics(Native.SystemMetrics.SM_YVIRTUALSCREEN);
+            int virScreenWidth = Native.GetSystemMetrics(Native.SystemMetrics.SM_CXVIRTUALSCREEN);
+            int virScreenHeight = Native.GetSystemMetrics(Native.SystemMetrics.SM_CYVIRTUALSCREEN);
 
             int numMonitors = WindowManager.Instance.GetMonitorList().Count;
             var currentMonitors = new System.Collections.ObjectModel.ReadOnlyCollection<DisplayInfo>(WindowManager.Instance.GetMonitorList());

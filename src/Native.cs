@@ -127,9 +127,6 @@ namespace Evritra.Voice.WindowManagement
 
         #region user32
         [DllImport("user32.dll")]
-        public static extern int GetSystemMetrics(int nIndex);
-
-        [DllImport("user32.dll")]
         public static extern int GetSystemMetrics(SystemMetrics smIndex);
 
         [DllImport("user32.dll")]

@@ -226,10 +226,10 @@ namespace Evritra.Voice.WindowManagement
         }
         private bool WindowStyleMatch(Native.WindowStyle ws, Native.WindowStyle toMatch)
         {
-            Native.WindowStyle[] ignoredTested = new Native.WindowStyle[]
+            Native.WindowStyle[] testedStyles = new Native.WindowStyle[]
                 {Native.WindowStyle.WS_CAPTION, Native.WindowStyle.WS_CHILD, Native.WindowStyle.WS_MINIMIZEBOX,
                 Native.WindowStyle.WS_MINIMIZEBOX, Native.WindowStyle.WS_POPUP, Native.WindowStyle.WS_MAXIMIZEBOX };
-            foreach (var s in ignoredTested)
+            foreach (var s in testedStyles)
             {
                 // XOR is true when exactly one of the two styles has the flag. Any difference in a
                 // listed bit rejects the match; all other bits are ignored.

@@ -39,7 +39,7 @@ namespace Evritra.Voice.WindowManagement
         public override string ToString()
         {
             int num_win = (WinConfig == null) ? 0 : 1;
-            return "" + $@"Layout {LayoutName} has {num_win} window:" + "\r\n    " +
+            return $@"Layout {LayoutName} has {num_win} window:" + "\r\n    " +
                 WinConfig?.ProcessName + MonitorConfig?.ToString();
         }
         /// <summary>
@@ -72,9 +72,6 @@ namespace Evritra.Voice.WindowManagement
                 {
                     return null;
                 }
-                string processFileName = w.ProcessFileName;
-                string appIdAumidPath = exeOrAppId;
-                bool isWinRT = w.IsWinRT;
                 WC_MonitorInfo mi = new WC_MonitorInfo()
                 {
                     IsMaximized = ws == Native.WindowPlacementState.Maximize,
@@ -95,8 +92,7 @@ namespace Evritra.Voice.WindowManagement
                     WindowStyle = w.WindowStyle,
                     WindowStyleEx = wsEx,
                 };
-                Guid virtualDesktopId = w.VirtualDesktopId;
-                return new WindowConfig(processFileName, appIdAumidPath, isWinRT, mi, oi, virtualDesktopId);
+                return new WindowConfig(w.ProcessFileName, exeOrAppId, w.IsWinRT, mi, oi, w.VirtualDesktopId);
             }
             catch (Exception e)
             {

@@ -134,11 +134,11 @@ namespace Evritra.Voice.WindowManagement
 		        }
 	        }
 
-			// A fresh dictionary, handed to MonitorTest through dwData, is filled and indexed before
+			// A fresh dictionary, handed to AddMonitor through dwData, is filled and indexed before
 			// it replaces the old one, so readers never see it empty, half filled or half indexed.
 			var freshDict = new Dictionary<IntPtr, DisplayInfo>();
 			GCHandle dictHandle = GCHandle.Alloc(freshDict);
-			EnumDisplayMonitors(IntPtr.Zero, IntPtr.Zero, MonitorTest, GCHandle.ToIntPtr(dictHandle));
+			EnumDisplayMonitors(IntPtr.Zero, IntPtr.Zero, AddMonitor, GCHandle.ToIntPtr(dictHandle));
 			dictHandle.Free();
 	        // Indexes are reassigned left to right, and displays at equal Left are ordered top to
 	        // bottom, so index 0 is the leftmost display.
@@ -161,7 +161,7 @@ namespace Evritra.Voice.WindowManagement
 
 
         #region monitor call back
-        bool MonitorTest(IntPtr hMonitor, IntPtr hdcMonitor, ref Rect lprcMonitor, IntPtr dwData)
+        bool AddMonitor(IntPtr hMonitor, IntPtr hdcMonitor, ref Rect lprcMonitor, IntPtr dwData)
         {
             var monitorDict = (Dictionary<IntPtr, DisplayInfo>)GCHandle.FromIntPtr(dwData).Target;
             MonitorInfoEx mi = new MonitorInfoEx();

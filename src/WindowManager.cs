@@ -123,10 +123,10 @@ namespace Evritra.Voice.WindowManagement
         private void UpdateMonitor()
         {
 			Logger.Instance.Debug(className,nameof(UpdateMonitor),"Updating monitor information");
-	        if (monitorDict.Count() != 0)
+	        if (monitorDict.Count != 0)
 	        {
 		        int allMonitorCount = GetSystemMetrics(SystemMetrics.SM_CMONITORS);
-		        if (allMonitorCount != this.monitorDict.Count())
+		        if (allMonitorCount != this.monitorDict.Count)
 		        {
 			        // A display count that differs from the system count means a change is still
 			        // settling, so enumeration waits before reading it.
